@@ -85,7 +85,7 @@ namespace SmartService
                 string database = "";
                 string uid = "";
                 string pass = "";
-                using (StreamReader filestring = new StreamReader(global.apppath + "\\startup.sys"))
+                using (StreamReader filestring = new StreamReader(global.apppath + "/startup.sys"))
                 {
                     while ((line = filestring.ReadLine()) != null)
                     {
@@ -98,6 +98,7 @@ namespace SmartService
                 server = sb[2].ToString();
                 uid = sb[3].ToString();
                 pass = sb[4].ToString();
+                if (sb.Count > 5) ServerURI = sb[5].ToString();
                 getsqldata(server, database, uid, pass);
                 writelog("send Receive");
                 sendreceivedata();
@@ -382,6 +383,7 @@ namespace SmartService
                         rs.dt = dt3.Day;
                         rs.val = Convert.ToInt32(arr);
                         lstroomstatus.Add(rs);
+                        dt3 = dt3.AddDays(1);
                     }
                     o.dtval = lstroomstatus;
                     lst.Add(o);
@@ -396,6 +398,7 @@ namespace SmartService
                         rs.dt = dt3.Day;
                         rs.val = Convert.ToInt32(arr);
                         lstroomstatus.Add(rs);
+                        dt3 = dt3.AddDays(1);
                     }
                     o.dtval = lstroomstatus;
                     lst.Add(o);
@@ -410,6 +413,7 @@ namespace SmartService
                         rs.dt = dt3.Day;
                         rs.val = Convert.ToInt32(arr);
                         lstroomstatus.Add(rs);
+                        dt3 = dt3.AddDays(1);
                     }
                     o.dtval = lstroomstatus;
                     lst.Add(o);
@@ -424,6 +428,7 @@ namespace SmartService
                         rs.dt = dt3.Day;
                         rs.val = Convert.ToInt32(arr);
                         lstroomstatus.Add(rs);
+                        dt3 = dt3.AddDays(1);
                     }
                     o.dtval = lstroomstatus;
                     lst.Add(o);
