@@ -7,6 +7,8 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 build=$root/src/bin/Debug/net48
 run=${BELVATIA_RUN:-$build}
+sqlstub=$root/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll
+hubstub=$root/stubs/NotificationHub/bin/Debug/net10.0/NotificationHub.dll
 
 install() {
     local miss=()
@@ -20,6 +22,8 @@ install() {
 
 build() {
     dotnet build -v q -nologo "$root/src/BelvaTia.csproj"
+    dotnet build -v q -nologo "$root/stubs/SqlServer/SqlServer.csproj"
+    dotnet build -v q -nologo "$root/stubs/NotificationHub/NotificationHub.csproj"
     mkdir -p "$run/Doc"
     if [ "$run" != "$build" ]; then
         for f in "$build"/*; do
@@ -47,12 +51,17 @@ db() {
     [ -n "$($sql -c "select 1 from pg_roles where rolname='$uid'")" ] || $sql -c "create role \"$uid\" login password '$pass'"
     if [ -z "$($sql -c "select 1 from pg_database where datname='$database'")" ]; then
         $sql -c "create database \"$database\" owner \"$uid\""
+        PGPASSWORD=$pass psql -h 127.0.0.1 -p "$3" -U "$uid" -d "$database" -v ON_ERROR_STOP=1 -q -f "$root/stubs/SqlServer/schema.sql"
     fi
 }
 
 start() {
     build
+    db
     stop
+    local hubport=${hub#*://*:}; hubport=${hubport%%/*}
+    setsid dotnet "$sqlstub" "$sqlport" >"$run/Doc/sqlserver.log" 2>&1 < /dev/null & echo $! > "$run/sqlserver.pid"
+    setsid dotnet "$hubstub" --urls "http://127.0.0.1:$hubport" >"$run/Doc/hub.log" 2>&1 < /dev/null & echo $! > "$run/hub.pid"
     rm -f "$run/service.lock"
     LANG=en_GB.UTF-8 mono-service -l:"$run/service.lock" -d:"$run" "$run/BelvaTiaWinService.exe"
     echo "started: log in $run/Doc/BelvaTia$(date +%d%m%Y).txt"
@@ -74,6 +83,7 @@ case "${1:-}" in
     start) start ;;
     stop) stop ;;
     db) db ;;
+    ask) shift; [ -e "$run/startup.sys" ] && config; dotnet "$hubstub" ask "$@" --hub "${hub:-http://127.0.0.1:5000/notificationhub}" ;;
     test) install; build; dotnet test "$root/tests/BelvaTia.Tests.csproj" ;;
     *) echo "usage: $0 start|stop|test|db|ask <client id> <request>" >&2; exit 2 ;;
 esac
