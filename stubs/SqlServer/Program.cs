@@ -142,8 +142,9 @@ class Session(Stream stream)
                     reader.GetValues(row);
                     rows.Add(row);
                 }
-                var columns = Enumerable.Range(0, reader.FieldCount)
-                    .Select(i => Column.Of(reader.GetName(i), reader.GetFieldType(i), rows.Select(r => r[i]))).ToArray();
+                var schema = reader.GetColumnSchema();
+                var columns = Enumerable.Range(0, reader.FieldCount).Select(i => Column.Of(reader.GetName(i),
+                    reader.GetFieldType(i), schema[i].NumericScale, rows.Select(r => r[i]))).ToArray();
                 reply.Byte(0x81).UShort(columns.Length);
                 foreach (var c in columns) c.WriteMeta(reply);
                 foreach (var row in rows)
@@ -170,11 +171,13 @@ class Column
     string name;
     byte type, size, scale;
 
-    public static Column Of(string name, Type t, IEnumerable<object> values)
+    // numeric keeps its declared scale; a computed one, which has none, gets the least scale that holds its values.
+    public static Column Of(string name, Type t, int? numericScale, IEnumerable<object> values)
     {
         var c = new Column { name = name };
         if (t == typeof(short) || t == typeof(int) || t == typeof(long)) { c.type = 0x26; c.size = (byte)(t == typeof(short) ? 2 : t == typeof(int) ? 4 : 8); }
-        else if (t == typeof(decimal)) { c.type = 0x6A; c.size = 17; c.scale = values.OfType<decimal>().Select(d => d.Scale).DefaultIfEmpty((byte)0).Max(); }
+        else if (t == typeof(decimal)) { c.type = 0x6A; c.size = 17; c.scale = (byte)(numericScale ?? values.OfType<decimal>()
+            .Select(d => Enumerable.Range(0, 29).First(s => decimal.Round(d, s) == d)).DefaultIfEmpty(0).Max()); }
         else if (t == typeof(float) || t == typeof(double)) { c.type = 0x6D; c.size = 8; }
         else if (t == typeof(bool)) { c.type = 0x68; c.size = 1; }
         else if (t == typeof(DateTime) || t == typeof(DateOnly)) { c.type = 0x6F; c.size = 8; }
@@ -203,7 +206,7 @@ class Column
                 var d = (decimal)v;
                 var bits = decimal.GetBits(d);
                 var mantissa = new BigInteger((uint)bits[0]) | new BigInteger((uint)bits[1]) << 32 | new BigInteger((uint)bits[2]) << 64;
-                mantissa *= BigInteger.Pow(10, scale - d.Scale);
+                mantissa = scale >= d.Scale ? mantissa * BigInteger.Pow(10, scale - d.Scale) : mantissa / BigInteger.Pow(10, d.Scale - scale);
                 var bytes = new byte[16];
                 mantissa.TryWriteBytes(bytes, out _, isUnsigned: true);
                 t.Byte(17).Byte((byte)(d < 0 ? 0 : 1)).Raw(bytes);
