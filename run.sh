@@ -26,9 +26,9 @@ build() {
     dotnet build -v q -nologo "$root/stubs/NotificationHub/NotificationHub.csproj"
     mkdir -p "$run/Doc"
     if [ "$run" != "$build" ]; then
-        for f in "$build"/*; do
+        for f in "$build"/*.dll "$build"/*.exe "$build"/*.config "$build"/startup.sys; do
             [ "${f##*/}" = startup.sys ] && [ -e "$run/startup.sys" ] && continue
-            cp -r "$f" "$run/"
+            cp "$f" "$run/"
         done
     fi
 }
