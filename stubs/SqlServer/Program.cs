@@ -66,7 +66,7 @@ class Session(Stream stream)
     async Task Send(byte[] message)
     {
         int max = packetSize - 8;
-        for (int offset = 0, id = 1; offset < message.Length || offset == 0; offset += max, id++)
+        for (int offset = 0, id = 1; ; offset += max, id++)
         {
             int length = Math.Min(max, message.Length - offset);
             bool last = offset + length >= message.Length;
