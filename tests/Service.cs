@@ -6,7 +6,8 @@ using Xunit;
 namespace BelvaTia.Tests;
 
 // Starts the whole program as the README's start command does (run.sh), from a folder of its own, on a fresh
-// database made from schema.sql and tests/data.sql, with its own ports; stops it by the process ids run.sh keeps.
+// database made from schema.sql and tests/data.sql (dropped once the cluster runs, then made again), with its own
+// ports; stops it by the process ids run.sh keeps.
 public sealed class Service : IDisposable
 {
     public const string ClientId = "12-3";
@@ -20,7 +21,8 @@ public sealed class Service : IDisposable
         Directory.CreateDirectory(Path.Combine(Run, "Doc"));
         File.WriteAllText(Path.Combine(Run, "startup.sys"),
             $"BelvaTia SmartService\nbelvatia_test\n127.0.0.1,14330\nbelvatia\nbelvatia\n{HubUrl}\n");
-        Shell("dropdb -h 127.0.0.1 -U belvatia --if-exists belvatia_test", check: false);
+        Shell("./run.sh db");
+        Shell("dropdb -h 127.0.0.1 -U belvatia --if-exists belvatia_test");
         Shell("./run.sh db");
         Shell("psql -h 127.0.0.1 -U belvatia -d belvatia_test -q -v ON_ERROR_STOP=1 -f tests/data.sql");
         Shell("./run.sh start");
