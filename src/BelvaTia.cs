@@ -22,6 +22,7 @@ namespace SmartService
         HubConnection Connection { get; set; }
         string ServerURI = "https://hub.example/notificationhub";
         private Thread check;
+        private bool starting = false;
         private string fromuser = "";
         private System.Diagnostics.EventLog eventLog1;
         private System.ComponentModel.IContainer components = null;
@@ -51,22 +52,24 @@ namespace SmartService
         }
         private void getsqldata(string server, string database, string uid, string pass)
         {
-            try
+            while (true)
             {
-                global.connString = "Server= " + server + " ;Initial Catalog=" + database + ";user id = " + uid + " ;password=" + pass + ";Connect Timeout=0";
-                DataSet ds = global.GetDataset("Select * from POS_COMP", "tbl");
-                foreach (DataRow dr in ds.Tables[0].Rows)
+                try
                 {
-                    global.clientid = dr["Client_ID"].ToString() + "-" + dr["Property_ID"].ToString();
-                    global.companyName = dr["Comp_Name"].ToString();
+                    global.connString = "Server= " + server + " ;Initial Catalog=" + database + ";user id = " + uid + " ;password=" + pass + ";Connect Timeout=0";
+                    DataSet ds = global.GetDataset("Select * from POS_COMP", "tbl");
+                    foreach (DataRow dr in ds.Tables[0].Rows)
+                    {
+                        global.clientid = dr["Client_ID"].ToString() + "-" + dr["Property_ID"].ToString();
+                        global.companyName = dr["Comp_Name"].ToString();
+                    }
+                    return;
                 }
-            }
-            catch (Exception ex)
-            {
-                writelog("getsqldata: " + ex.Message.ToString());
-                Thread.Sleep(5000);
-                getsqldata(server, database, uid, pass);
-
+                catch (Exception ex)
+                {
+                    writelog("getsqldata: " + ex.Message.ToString());
+                    Thread.Sleep(5000);
+                }
             }
 
         }
@@ -99,13 +102,16 @@ namespace SmartService
                 uid = sb[3].ToString();
                 pass = sb[4].ToString();
                 if (sb.Count > 5) ServerURI = sb[5].ToString();
-                getsqldata(server, database, uid, pass);
-                writelog("send Receive");
-                sendreceivedata();
-                writelog("check Connection");
                 try
                 {
-                    check = new Thread(new ThreadStart(checkconnectionstate));
+                    check = new Thread(() =>
+                    {
+                        getsqldata(server, database, uid, pass);
+                        writelog("send Receive");
+                        sendreceivedata();
+                        writelog("check Connection");
+                        checkconnectionstate();
+                    });
                     check.Start();
                 }
                 catch { }
@@ -114,8 +120,7 @@ namespace SmartService
             catch (Exception ex)
             {
                 writelog("Onstart:" + ex.Message.ToString());
-                Thread.Sleep(5000);
-                OnStart(null);
+                throw;
 
 
             }
@@ -139,7 +144,7 @@ namespace SmartService
 
                     Thread.Sleep(30000);
                 }
-                catch { }
+                catch { Thread.Sleep(30000); }
             }
         }
         void Connection_Closed()
@@ -156,6 +161,11 @@ namespace SmartService
         }
         async void sendreceivedata()
         {
+            lock (this)
+            {
+                if (starting || (Connection != null && Connection.State != HubConnectionState.Disconnected)) return;
+                starting = true;
+            }
             try
             {
                 var querystringData = new Dictionary<string, string>();
@@ -190,6 +200,7 @@ namespace SmartService
                 {
                     writelog("Unable to connect to server: Start server before connecting clients.");
                     Thread.Sleep(50000);
+                    starting = false;
                     sendreceivedata();
                     return;
                 }
@@ -200,6 +211,7 @@ namespace SmartService
                 writelog("sendreceivedata: " + ex.Message.ToString());
 
             }
+            starting = false;
         }
         public fostatus sendFOStatus()
         {
@@ -591,6 +603,12 @@ namespace SmartService
                     companyname = "";
                     gstin = "";
                     paid = 0;
+                    guestname = "";
+                    roomno = "";
+                    arrdate = DateTime.Now;
+                    depdate = DateTime.Now;
+                    period = 0;
+                    pax = 0;
                     DataSet dscheck = global.GetDataset("select * from Fo_Checkin a,Fo_checkin_Detail b,POS_Guest c where a.gr_no=b.gr_no and a.Property_id=b.property_id and b.guestid=c.id and c.flag='F' and b.sn=1 and Bill_No='" + drbill["bill_no"].ToString() + "'", "misc");
                     foreach (DataRow drc in dscheck.Tables[0].Rows)
                     {

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Xunit;
 using static BelvaTia.Tests.Service;
 
@@ -22,14 +23,49 @@ public class JobTests(Service service) : IClassFixture<Service>
         Assert.Contains(ClientId + " Connected to server...", log);
     }
 
+    static double CpuSeconds(string dir) => File.ReadAllText($"/proc/{File.ReadAllText(dir + "/service.lock").Trim()}/stat")
+        .Split(' ')[13..15].Sum(double.Parse) / 100;
+
+    [Fact]
+    public async Task Start_BadSettingsFailTheStart_AWaitingServiceStopsAndItsWatchdogRests()
+    {
+        const string sys = "BelvaTia SmartService\nbelvatia_test\n127.0.0.1,14330\n";
+        string few = service.StartCopy("few", sys);
+        string refused = service.StartCopy("refused", sys + "belvatia\nwrong\n" + HubUrl + "\n");
+        string url = service.StartCopy("url", sys + "belvatia\nbelvatia\nhttp//127.0.0.1:5100/notificationhub\n");
+        try
+        {
+            await Task.Delay(8000);
+            // too few lines: the start fails once, and the service ends with its lock file gone
+            Assert.Single(Regex.Matches(service.Log(few), "Onstart:"));
+            Assert.False(File.Exists(few + "/service.lock"));
+            // a hub URL that does not parse leaves no connection: the watchdog still waits between its checks
+            double cpu = CpuSeconds(url);
+            await Task.Delay(5000);
+            Assert.True(CpuSeconds(url) - cpu < 1, "the watchdog spins");
+            // a database that refuses the login: the start has returned, so a stop ends the service through OnStop
+            service.Shell($"kill $(cat {refused}/service.lock); sleep 7");
+            Assert.Contains("getsqldata: Login failed", service.Log(refused));
+            Assert.False(File.Exists(refused + "/service.lock"));
+        }
+        finally { service.Shell($"kill $(cat {few}/service.lock {refused}/service.lock {url}/service.lock)", check: false); }
+    }
+
     [Fact]
     public async Task Reconnect_AnswersAgainAfterTheHubComesBack()
     {
+        const string hub = "setsid dotnet stubs/NotificationHub/bin/Debug/net10.0/NotificationHub.dll --urls http://127.0.0.1:5100 " +
+                           "> \"$BELVATIA_RUN/Doc/hub.log\" 2>&1 < /dev/null & echo $! > \"$BELVATIA_RUN/hub.pid\"";
         await Answer("RS");
         service.Shell("kill $(cat \"$BELVATIA_RUN/hub.pid\"); sleep 3");
-        service.Shell("setsid dotnet stubs/NotificationHub/bin/Debug/net10.0/NotificationHub.dll --urls http://127.0.0.1:5100 " +
-                      "> \"$BELVATIA_RUN/Doc/hub.log\" 2>&1 < /dev/null & echo $! > \"$BELVATIA_RUN/hub.pid\"");
+        service.Shell(hub);
         Assert.Equal("T1|T2", string.Join("|", All(await Answer("TS"), "tableno")));
+        // longer than the connection's own retries: the watchdog and the closed connection's handler both start
+        // again, and one connection, not two, answers once the hub is back
+        service.Shell("kill $(cat \"$BELVATIA_RUN/hub.pid\"); sleep 90");
+        service.Shell(hub);
+        await Task.Delay(45000);
+        Assert.Equal("2", F(await Answer("RS", 2), "bills"));
     }
 
     [Fact]
@@ -204,9 +240,12 @@ public class JobTests(Service service) : IClassFixture<Service>
     [Fact]
     public async Task FB_BillRegisterWithStayCompanyAndPaid()
     {
-        Assert.Equal(["09/12/2026|FB1|Priya Shah|Acme Travels|27AAACA1234A1Z5|102|07/12/2026|09/12/2026|2|1|270|270|5040|2500"],
-            All(await Answer("FB#2026-12-01#2026-12-09"), "dt", "billno", "guestname", "companyname", "gstin", "roomno",
-                "arrival_date", "departure_date", "period", "pax", "cgstamount", "sgstamount", "Total", "Paid")
+        string today = DateTime.Now.ToString("dd/MM/yyyy");
+        // FB4 has no check-in: nothing of FB1's guest or stay is carried over to it
+        Assert.Equal(["09/12/2026|FB1|Priya Shah|Acme Travels|27AAACA1234A1Z5|102|07/12/2026|09/12/2026|2|1|270|270|5040|2500",
+                      $"09/12/2026|FB4|||||{today}|{today}|0|0|0|0|100|0"],
+            Sorted(All(await Answer("FB#2026-12-01#2026-12-09"), "dt", "billno", "guestname", "companyname", "gstin", "roomno",
+                "arrival_date", "departure_date", "period", "pax", "cgstamount", "sgstamount", "Total", "Paid"))
                 );
     }
 
@@ -223,10 +262,10 @@ public class JobTests(Service service) : IClassFixture<Service>
     }
 
     [Fact]
-    public async Task DateThatDoesNotParse_GetsNoAnswerAndTheServiceAnswersTheNext()
+    public async Task DateThatDoesNotParse_GetsNoAnswerAndTheServiceAnswersTheNextOnce()
     {
         await Answer("RS");
         Assert.Null(await Ask("BS#not-a-date#2026-12-09", 8));
-        Assert.Equal("2", F(await Answer("RS"), "bills"));
+        Assert.Equal("2", F(await Answer("RS", 2), "bills"));
     }
 }

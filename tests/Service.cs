@@ -39,29 +39,45 @@ public sealed class Service : IDisposable
         if (check && p.ExitCode != 0) throw new InvalidOperationException($"{command} failed: see {Run}/Doc/fixture.log");
     }
 
-    public string Log() => File.ReadAllText(Path.Combine(Run, "Doc", $"BelvaTia{DateTime.Now:ddMMyyyy}.txt"));
+    public string Log(string dir = null) => File.ReadAllText(Path.Combine(dir ?? Run, "Doc", $"BelvaTia{DateTime.Now:ddMMyyyy}.txt"));
 
-    // Sends one request as the owners' app does and returns the report in the answer, or null when none comes.
-    public static async Task<JsonElement?> Ask(string request, int seconds)
+    // Starts one more copy of the built service from a folder of its own with the given startup.sys, under
+    // mono-service as run.sh starts it, and returns that folder.
+    public string StartCopy(string name, string startup)
+    {
+        string dir = Path.Combine(Run, name);
+        Directory.CreateDirectory(Path.Combine(dir, "Doc"));
+        File.WriteAllText(Path.Combine(dir, "startup.sys"), startup);
+        Shell($"cd src/bin/Debug/net48 && cp *.dll *.exe *.config {dir}/ && rm -f {dir}/service.lock && " +
+              $"LANG=en_GB.UTF-8 mono-service -l:{dir}/service.lock -d:{dir} {dir}/BelvaTiaWinService.exe");
+        return dir;
+    }
+
+    // Sends one request as the owners' app does and returns the report in the answer, or null when none comes;
+    // settle seconds after the answer, it must still be the only one.
+    public static async Task<JsonElement?> Ask(string request, int seconds, int settle = 0)
     {
         string me = "test-" + Guid.NewGuid().ToString("N")[..8];
         await using var connection = new HubConnectionBuilder().WithUrl(HubUrl + "?username=" + me).Build();
         var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-        connection.On<string, string>("RecMsg", (from, message) => { if (from == ClientId) answer.TrySetResult(message); });
+        int answers = 0;
+        connection.On<string, string>("RecMsg", (from, message) => { if (from == ClientId) { answers++; answer.TrySetResult(message); } });
         await connection.StartAsync();
         await connection.InvokeAsync("Sendparticular", me, ClientId, request);
         if (await Task.WhenAny(answer.Task, Task.Delay(seconds * 1000)) != answer.Task) return null;
+        await Task.Delay(settle * 1000);
+        Assert.Equal(1, answers);
         var response = JsonDocument.Parse(answer.Task.Result).RootElement;
         Assert.Equal(request[..2], response.GetProperty("type").GetString());
         return JsonDocument.Parse(response.GetProperty("data").GetString()).RootElement;
     }
 
     // A request sent before the service has connected gets no answer, so this waits and asks again.
-    public static async Task<JsonElement> Answer(string request)
+    public static async Task<JsonElement> Answer(string request, int settle = 0)
     {
         for (int attempt = 0; attempt < 12; attempt++)
         {
-            try { if (await Ask(request, 10) is JsonElement report) return report; }
+            try { if (await Ask(request, 10, settle) is JsonElement report) return report; }
             catch (HttpRequestException) { await Task.Delay(2000); }
         }
         throw new TimeoutException("no answer to " + request);
