@@ -5,6 +5,7 @@ using System.IO;
 using System.Data;
 using System.Data.SqlClient;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Collections;
@@ -68,8 +69,8 @@ namespace SmartService
                 catch (Exception ex)
                 {
                     writelog("getsqldata: " + ex.Message.ToString());
-                    Thread.Sleep(5000);
                 }
+                Thread.Sleep(5000);
             }
 
         }
@@ -142,9 +143,9 @@ namespace SmartService
                         writelog("Connected");
                     }
 
-                    Thread.Sleep(30000);
                 }
-                catch { Thread.Sleep(30000); }
+                catch { }
+                Thread.Sleep(30000);
             }
         }
         void Connection_Closed()
@@ -199,7 +200,7 @@ namespace SmartService
                 catch (HttpRequestException ex)
                 {
                     writelog("Unable to connect to server: Start server before connecting clients.");
-                    Thread.Sleep(50000);
+                    await Task.Delay(50000);
                     starting = false;
                     sendreceivedata();
                     return;

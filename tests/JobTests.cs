@@ -32,6 +32,7 @@ public class JobTests(Service service) : IClassFixture<Service>
         const string sys = "BelvaTia SmartService\nbelvatia_test\n127.0.0.1,14330\n";
         string few = service.StartCopy("few", sys);
         string refused = service.StartCopy("refused", sys + "belvatia\nwrong\n" + HubUrl + "\n");
+        string nohub = service.StartCopy("nohub", sys + "belvatia\nbelvatia\nhttp://127.0.0.1:5199/notificationhub\n");
         string url = service.StartCopy("url", sys + "belvatia\nbelvatia\nhttp//127.0.0.1:5100/notificationhub\n");
         try
         {
@@ -43,12 +44,16 @@ public class JobTests(Service service) : IClassFixture<Service>
             double cpu = CpuSeconds(url);
             await Task.Delay(5000);
             Assert.True(CpuSeconds(url) - cpu < 1, "the watchdog spins");
-            // a database that refuses the login: the start has returned, so a stop ends the service through OnStop
-            service.Shell($"kill $(cat {refused}/service.lock); sleep 7");
+            // a database that refuses the login, a hub that does not answer: the start has returned while they are
+            // waited for, so a stop ends the service through OnStop
+            string[] pids = [File.ReadAllText(refused + "/service.lock").Trim(), File.ReadAllText(nohub + "/service.lock").Trim()];
+            service.Shell($"kill {string.Join(' ', pids)}; sleep 7");
             Assert.Contains("getsqldata: Login failed", service.Log(refused));
-            Assert.False(File.Exists(refused + "/service.lock"));
+            Assert.Contains("Unable to connect to server", service.Log(nohub));
+            Assert.False(File.Exists(refused + "/service.lock") || File.Exists(nohub + "/service.lock"));
+            Assert.All(pids, pid => Assert.False(Directory.Exists("/proc/" + pid), "the service goes on after its stop"));
         }
-        finally { service.Shell($"kill $(cat {few}/service.lock {refused}/service.lock {url}/service.lock)", check: false); }
+        finally { service.Shell($"kill $(cat {few}/service.lock {refused}/service.lock {nohub}/service.lock {url}/service.lock)", check: false); }
     }
 
     [Fact]

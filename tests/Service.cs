@@ -46,6 +46,7 @@ public sealed class Service : IDisposable
     public string StartCopy(string name, string startup)
     {
         string dir = Path.Combine(Run, name);
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(Path.Combine(dir, "Doc"));
         File.WriteAllText(Path.Combine(dir, "startup.sys"), startup);
         Shell($"cd src/bin/Debug/net48 && cp *.dll *.exe *.config {dir}/ && rm -f {dir}/service.lock && " +
