@@ -24,7 +24,6 @@ namespace SmartService
         string ServerURI = "https://hub.example/notificationhub";
         private Thread check;
         private bool starting = false;
-        private string fromuser = "";
         private System.Diagnostics.EventLog eventLog1;
         private System.ComponentModel.IContainer components = null;
         public SmartService()
@@ -155,7 +154,7 @@ namespace SmartService
                 Thread.Sleep(2000);
                 sendreceivedata();
             }
-            catch (Exception ex)
+            catch
             {
 
             }
@@ -169,8 +168,6 @@ namespace SmartService
             }
             try
             {
-                var querystringData = new Dictionary<string, string>();
-                querystringData.Add("username", global.clientid);
                 Connection = new HubConnectionBuilder().WithUrl(ServerURI + "?username=" + global.clientid).WithAutomaticReconnect().Build();
                 Connection.Closed += (exception) =>
                 {
@@ -197,7 +194,7 @@ namespace SmartService
                     writelog(global.clientid + " Connected to server...");
                     await Connection.StartAsync();
                 }
-                catch (HttpRequestException ex)
+                catch (HttpRequestException)
                 {
                     writelog("Unable to connect to server: Start server before connecting clients.");
                     await Task.Delay(50000);
@@ -322,16 +319,12 @@ namespace SmartService
                 List<occupancy> lst = new List<occupancy>();
                 foreach (DataRow drrt in dsroomtype.Tables[0].Rows)
                 {
-                    ArrayList alroomtype = new ArrayList();
                     int totalroom = 0;
                     DataSet dsr = global.GetDataset("select count(*) from FO_Room_mst where Room_Type='" + drrt["ID"].ToString() + "'", "tbl");
                     foreach (DataRow drr in dsr.Tables[0].Rows)
                     {
                         totalroom = Convert.ToInt32(drr[0]);
                     }
-                    alroomtype = new ArrayList();
-                    alroomtype.Add(drrt["Room_Type"].ToString());
-                    alroomtype.Add("Reserved Rooms");
                     int resroom = 0;
                     dt = fromdate;
                     ArrayList arrtotrooms = new ArrayList();
@@ -351,7 +344,6 @@ namespace SmartService
                         }
                         arrbooked.Add(resroom.ToString());
                         int blockroom = 0;
-                        blockroom = 0;
                         DataSet dsbl = global.GetDataset("select count(*) from FO_Block_Room a,FO_Room_Mst b,FO_ROOM_TYPE_MST c where a.Room_No=b.RoomNo and b.Room_Type=c.ID and c.ID='" + drrt["ID"].ToString() + "' and From_Date<='" + dt.ToString("yyyy/MM/dd") + "' and To_Date>='" + dt.ToString("yyyy/MM/dd") + "'", "tbl");
                         foreach (DataRow drbl in dsbl.Tables[0].Rows)
                         {
@@ -360,7 +352,6 @@ namespace SmartService
                         }
                         arrblock.Add(blockroom.ToString());
                         int occroom = 0;
-                        occroom = 0;
                         DataSet dsocc = global.GetDataset("select count(*) from FO_Checkin a,FO_Checkin_Detail b,FO_Room_Mst c,FO_ROOM_TYPE_MST d where b.Room_No=c.RoomNo and c.Room_Type=d.ID and d.ID='" + drrt["ID"].ToString() + "' and a.GR_No=b.GR_No and b.Arr_Date<='" + dt.ToString("yyyy/MM/dd") + "' and b.EXP_Date>'" + dt.ToString("yyyy/MM/dd") + "' and a.Status='I' and b.Dep_Date is null", "tbl");
                         foreach (DataRow drocc in dsocc.Tables[0].Rows)
                         {
@@ -976,7 +967,6 @@ namespace SmartService
                     oi.pax = drd["pax"].ToString();
                     DataSet dsall = global.GetDataset("select * from pos_Item_trn_Data a, pos_item_mst b where a.itemid=b.id  and posid='" + drd["POSID"].ToString() + "'  and order_no='" + drd["ORDER_NO"].ToString() + "' and DT='" + Convert.ToDateTime(date).ToString("yyyy/MM/dd") + "' ", "tbl");
                     List<orderitem> lstitm = new List<orderitem>();
-                    double tot = 0;
                     foreach (DataRow dritac in dsall.Tables[0].Rows)
                     {
                         orderitem temp = new orderitem();
@@ -1029,7 +1019,6 @@ namespace SmartService
                     oi.pax = drd["pax"].ToString();
                     DataSet dsall = global.GetDataset("select * from pos_Item_trn_Data a, pos_item_mst b where a.itemid=b.id  and posid='" + drd["POSID"].ToString() + "'  and order_no='" + drd["ORDER_NO"].ToString() + "' and DT='" + Convert.ToDateTime(date).ToString("yyyy/MM/dd") + "' ", "tbl");
                     List<orderitem> lstitm = new List<orderitem>();
-                    double tot = 0;
                     foreach (DataRow dritac in dsall.Tables[0].Rows)
                     {
                         orderitem temp = new orderitem();
@@ -1067,7 +1056,6 @@ namespace SmartService
             {
 
                 billdetail bd = new billdetail();
-                string posid = date;
                 DataSet dstx = global.GetDataset("Select * from POS_TAX_TRN_DATA a,POS_TAXCODE b  where  a.TAXID=b.ID and BILL_NO='" + billno.Replace("'", "''") + "'  and DT='" + Convert.ToDateTime(date).ToString("yyyy/MM/dd") + "'", "tbl");
                 List<taxtrn> lsttx = new List<taxtrn>();
                 foreach (DataRow drtx in dstx.Tables[0].Rows)
@@ -1102,7 +1090,6 @@ namespace SmartService
 
                 DataSet dsitac = global.GetDataset("select * from pos_Item_trn_Data a, pos_item_mst b where a.itemid=b.id  and posid='" + posids + "'  and order_no in (select Order_no from pos_ORder_Trn_Data where posid='" + posids + "'   and Bill_No='" + bd.billno + "') ", "tbl");
                 List<itemtrn> lstitm = new List<itemtrn>();
-                double tot = 0;
                 foreach (DataRow dritac in dsitac.Tables[0].Rows)
                 {
                     itemtrn temp = new itemtrn();
@@ -1195,7 +1182,6 @@ namespace SmartService
 
                 DataSet dsitm = global.GetDataset("select * from pos_Item_trn a, pos_item_mst b where a.itemid=b.id  and posid='" + posids + "'  and order_no in (select Order_no from pos_ORder_Trn where posid='" + posids + "'  and tbl='" + table.Replace("'", "''") + "' and Bill_No='" + bd.billno + "') ", "tbl");
                 List<itemtrn> lstitm = new List<itemtrn>();
-                double tot = 0;
                 foreach (DataRow drit in dsitm.Tables[0].Rows)
                 {
                     itemtrn temp = new itemtrn();
@@ -1264,7 +1250,6 @@ namespace SmartService
                 od.pax = drav["PAX"].ToString();
                 DataSet dsall = global.GetDataset("select * from pos_Item_trn a, pos_item_mst b where a.itemid=b.id  and posid='" + drav["POSID"].ToString() + "'  and order_no='" + drav["ORDER_NO"].ToString() + "' ", "tbl");
                 List<orderitem> lstitm = new List<orderitem>();
-                double tot = 0;
                 foreach (DataRow dritac in dsall.Tables[0].Rows)
                 {
                     orderitem temp = new orderitem();
@@ -1470,7 +1455,6 @@ namespace SmartService
         {
             try
             {
-                double val = 0;
                 List<menusummary> lst = new List<menusummary>();
                 DataSet ds = global.GetDataset("select ITEMID,d.ITEM_DESC,b.CAT_DESC,c.GRP_DESC,a.ITEM_QTY,a.ITEM_RATE,a.ITEM_DISC,a.STS from POS_Item_trn_Data a,POS_ITEM_MST d,POS_CAT_MST b,POS_Group_Mst c where a.ITEMID=d.ID and d.catid=b.id and b.GRPID=c.ID and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' and Order_No in(Select Order_No from POS_ORDER_TRN_DATA where STS<>'C' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "')", "tbl");
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -1613,7 +1597,6 @@ namespace SmartService
         private Color findcolor(string tableNo, string posid,  out string stw)
         {   stw = "Vacant";
             Color val = Color.White;
-            SqlCommand cmd = new SqlCommand();
             DataSet ds = global.GetDataset("select sts,Total from POS_BILL_TRN where  POSID='" + posid + "' AND STS='B' and tbl='" + tableNo + "'", "tbl");
             if (ds.Tables[0].Rows.Count > 0)
             {
