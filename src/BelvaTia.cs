@@ -35,7 +35,7 @@ namespace SmartService
         {
             try
             {
-                using (StreamWriter _testData = new StreamWriter(@global.apppath + "/Doc/BelvaTia" + System.DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
+                using (StreamWriter _testData = new StreamWriter(global.apppath + "/Doc/BelvaTia" + System.DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
                 {
                     _testData.WriteLine(DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss") + " " + msg);
                 }
@@ -1330,7 +1330,7 @@ namespace SmartService
                     }
                 }
                 List<ordercancellation> lstoc = new List<ordercancellation>();
-                DataSet dsoc = global.GetDataset("Select * from POS_ORDER_TRN_Data where sts='C' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and  DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' ", "tbl");
+                DataSet dsoc = global.GetDataset("Select * from POS_ORDER_TRN_Data where sts='C' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and  DT<='" + todate.ToString("yyyy/MM/dd") + "' ", "tbl");
                 foreach (DataRow dr in dsoc.Tables[0].Rows)
                 {
                     ordercancellation oc = new ordercancellation();
@@ -1345,7 +1345,7 @@ namespace SmartService
                 }
 
                 List<nckot> lstoq = new List<nckot>();
-                DataSet dsoq = global.GetDataset("Select * from POS_ORDER_TRN_Data where sts='Q' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and  DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' ", "tbl");
+                DataSet dsoq = global.GetDataset("Select * from POS_ORDER_TRN_Data where sts='Q' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and  DT<='" + todate.ToString("yyyy/MM/dd") + "' ", "tbl");
                 foreach (DataRow dr in dsoq.Tables[0].Rows)
                 {
                     nckot oq = new nckot();
@@ -1378,7 +1378,7 @@ namespace SmartService
                     }
                 }
                 List<cancelledbill> lstcnl = new List<cancelledbill>();
-                DataSet dscnl = global.GetDataset("Select * from POS_BILL_TRN_Data where sts='C' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and  DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' ", "tbl");
+                DataSet dscnl = global.GetDataset("Select * from POS_BILL_TRN_Data where sts='C' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and  DT<='" + todate.ToString("yyyy/MM/dd") + "' ", "tbl");
                 foreach (DataRow dr in dscnl.Tables[0].Rows)
                 {
                     cancelledbill cnl = new cancelledbill();
@@ -1395,7 +1395,7 @@ namespace SmartService
                 }
 
                 List<discountedbill> lstdbill = new List<discountedbill>();
-                DataSet dsdiscbill = global.GetDataset("Select * from POS_BILL_TRN_Data where Disc<>0 and STS<>'C' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and  DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' ", "tbl");
+                DataSet dsdiscbill = global.GetDataset("Select * from POS_BILL_TRN_Data where Disc<>0 and STS<>'C' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and  DT<='" + todate.ToString("yyyy/MM/dd") + "' ", "tbl");
                 foreach (DataRow dr in dsdiscbill.Tables[0].Rows)
                 {
                     discountedbill dbill = new discountedbill();
@@ -1409,7 +1409,7 @@ namespace SmartService
                     lstdbill.Add(dbill);
                 }
 
-                DataSet dsrlog = global.GetDataset("Select * from POS_Transaction_Log where TRN='REPRINT' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and  DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' ", "tbl");
+                DataSet dsrlog = global.GetDataset("Select * from POS_Transaction_Log where TRN='REPRINT' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and  DT<='" + todate.ToString("yyyy/MM/dd") + "' ", "tbl");
                 List<reprintedbill> lstrbill = new List<reprintedbill>();
                 foreach (DataRow dr in dsrlog.Tables[0].Rows)
                 {
@@ -1456,7 +1456,7 @@ namespace SmartService
             try
             {
                 List<menusummary> lst = new List<menusummary>();
-                DataSet ds = global.GetDataset("select ITEMID,d.ITEM_DESC,b.CAT_DESC,c.GRP_DESC,a.ITEM_QTY,a.ITEM_RATE,a.ITEM_DISC,a.STS from POS_Item_trn_Data a,POS_ITEM_MST d,POS_CAT_MST b,POS_Group_Mst c where a.ITEMID=d.ID and d.catid=b.id and b.GRPID=c.ID and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' and Order_No in(Select Order_No from POS_ORDER_TRN_DATA where STS<>'C' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "')", "tbl");
+                DataSet ds = global.GetDataset("select ITEMID,d.ITEM_DESC,b.CAT_DESC,c.GRP_DESC,a.ITEM_QTY,a.ITEM_RATE,a.ITEM_DISC,a.STS from POS_Item_trn_Data a,POS_ITEM_MST d,POS_CAT_MST b,POS_Group_Mst c where a.ITEMID=d.ID and d.catid=b.id and b.GRPID=c.ID and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "' and Order_No in(Select Order_No from POS_ORDER_TRN_DATA where STS<>'C' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "')", "tbl");
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     bool flag = false;
@@ -1514,13 +1514,13 @@ namespace SmartService
             try
             {
                 double val = 0;
-                DataSet dsnc = global.GetDataset("select sum(item_qty*item_rate) from POS_Item_trn_Data where STS='Q' and DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "'", "tbl");
+                DataSet dsnc = global.GetDataset("select sum(item_qty*item_rate) from POS_Item_trn_Data where STS='Q' and DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "'", "tbl");
                 foreach (DataRow drnc in dsnc.Tables[0].Rows)
                 {
                     if (drnc[0].ToString()!="")
                     val = Convert.ToDouble(drnc[0]);
                 }
-                DataSet ds = global.GetDataset("select count(Bill_no) as bills,sum(Total) as totalsales,sum(sub_Total-disc) as netsales,sum(DISC) as discount,sum(Tax1+Tax2+Tax3+Tax4) as Tax,sum(pax) as pax from POS_BILL_TRN_Data  where  DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' and STS<>'C'", "tbl");
+                DataSet ds = global.GetDataset("select count(Bill_no) as bills,sum(Total) as totalsales,sum(sub_Total-disc) as netsales,sum(DISC) as discount,sum(Tax1+Tax2+Tax3+Tax4) as Tax,sum(pax) as pax from POS_BILL_TRN_Data  where  DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "' and STS<>'C'", "tbl");
                 List<sale> lstsales = new List<sale>();
                 foreach (DataRow drsrg in ds.Tables[0].Rows)
                 {
@@ -1551,7 +1551,7 @@ namespace SmartService
                     lstsales.Add(sl);
 
                 }
-                DataSet dstax = global.GetDataset("select sum(TAXONAMT) as taxable,sum(TaxAmt) as tax,TAXNAME from POS_TAX_TRN_DATA a,POS_TAXCODE b where a.TAXID=b.ID and  DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' group by TAXNAME", "tbl");
+                DataSet dstax = global.GetDataset("select sum(TAXONAMT) as taxable,sum(TaxAmt) as tax,TAXNAME from POS_TAX_TRN_DATA a,POS_TAXCODE b where a.TAXID=b.ID and  DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "' group by TAXNAME", "tbl");
                 List<Tax> tax = new List<Tax>();
                 foreach (DataRow drtax in dstax.Tables[0].Rows)
                 {
@@ -1568,7 +1568,7 @@ namespace SmartService
                     tax.Add(tx);
 
                 }
-                DataSet dscoll = global.GetDataset("select sum(Amount) as Amt,SETT_DESC from POS_REC_TRN_DATA a,POS_SETTLEMENT_MST b where a.SETTID=b.ID and  DT>='" + Convert.ToDateTime(fromdate).ToString("yyyy/MM/dd") + "' and DT<='" + Convert.ToDateTime(todate).ToString("yyyy/MM/dd") + "' group by SETT_DESC", "tbl");
+                DataSet dscoll = global.GetDataset("select sum(Amount) as Amt,SETT_DESC from POS_REC_TRN_DATA a,POS_SETTLEMENT_MST b where a.SETTID=b.ID and  DT>='" + fromdate.ToString("yyyy/MM/dd") + "' and DT<='" + todate.ToString("yyyy/MM/dd") + "' group by SETT_DESC", "tbl");
                 List<collection> col = new List<collection>();
                 foreach (DataRow drcol in dscoll.Tables[0].Rows)
                 {
