@@ -35,9 +35,9 @@ namespace SmartService
         {
             try
             {
-                using (StreamWriter _testData = new StreamWriter(global.apppath + "/Doc/BelvaTia" + System.DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
+                using (StreamWriter logfile = new StreamWriter(global.apppath + "/Doc/BelvaTia" + System.DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
                 {
-                    _testData.WriteLine(DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss") + " " + msg);
+                    logfile.WriteLine(DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss") + " " + msg);
                 }
             }
             catch (Exception e)
@@ -82,7 +82,7 @@ namespace SmartService
                 global.apppath = System.Reflection.Assembly.GetEntryAssembly().Location;
                 global.apppath = global.apppath.Substring(0, global.apppath.Length - 23);
                 writelog("Step1");
-                ArrayList sb = new ArrayList();
+                ArrayList lines = new ArrayList();
                 string line;
                 string server = "";
                 string database = "";
@@ -92,16 +92,16 @@ namespace SmartService
                 {
                     while ((line = filestring.ReadLine()) != null)
                     {
-                        sb.Add(line);
+                        lines.Add(line);
                     }
                 }
 
                 writelog("Step2");
-                database = sb[1].ToString();
-                server = sb[2].ToString();
-                uid = sb[3].ToString();
-                pass = sb[4].ToString();
-                if (sb.Count > 5) ServerURI = sb[5].ToString();
+                database = lines[1].ToString();
+                server = lines[2].ToString();
+                uid = lines[3].ToString();
+                pass = lines[4].ToString();
+                if (lines.Count > 5) ServerURI = lines[5].ToString();
                 try
                 {
                     check = new Thread(() =>
@@ -468,25 +468,25 @@ namespace SmartService
             }
             return guestname;
         }
-        private string findcompanyname(string guestid)
+        private string findcompanyname(string companyid)
         {
-            string guestname = "";
-            DataSet dsg = global.GetDataset("select Name from fo_company_master where ID='" + guestid + "'", "tbl");
+            string companyname = "";
+            DataSet dsg = global.GetDataset("select Name from fo_company_master where ID='" + companyid + "'", "tbl");
             foreach (DataRow drg in dsg.Tables[0].Rows)
             {
-                guestname = drg["Name"].ToString();
+                companyname = drg["Name"].ToString();
             }
-            return guestname;
+            return companyname;
         }
-        private string findroomtype(string guestid)
+        private string findroomtype(string roomtypeid)
         {
-            string guestname = "";
-            DataSet dsg = global.GetDataset("select Room_Type from FO_Room_Type_Mst where ID='" + guestid + "'", "tbl");
+            string roomtype = "";
+            DataSet dsg = global.GetDataset("select Room_Type from FO_Room_Type_Mst where ID='" + roomtypeid + "'", "tbl");
             foreach (DataRow drg in dsg.Tables[0].Rows)
             {
-                guestname = drg["Room_Type"].ToString();
+                roomtype = drg["Room_Type"].ToString();
             }
-            return guestname;
+            return roomtype;
         }
         public double findadvance(string resno)
         {
@@ -1441,14 +1441,14 @@ namespace SmartService
         }
         private string findposName(string poscode)
         {
-            string itemname = "";
+            string posname = "";
             DataSet dspos = global.GetDataset("select POS_DESC from POS_POS_MST where ID='" + poscode + "'", "tbl");
             foreach (DataRow drm in dspos.Tables[0].Rows)
             {
-                itemname = drm["POS_DESC"].ToString();
+                posname = drm["POS_DESC"].ToString();
 
             }
-            return itemname;
+            return posname;
 
         }
         private List<menusummary> sendcorpMenureport(DateTime fromdate, DateTime todate)
